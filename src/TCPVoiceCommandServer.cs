@@ -1,0 +1,118 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+public class TCPVoiceCommandServer : MonoBehaviour
+{
+    private TcpListener tcpListener;
+    private Thread tcpListenerThread;
+    private TcpClient connectedTcpClient;
+	public RunOrStay registrant;
+
+    void Start()
+    {
+        tcpListenerThread = new Thread(new ThreadStart(ListenForIncommingRequests));
+        tcpListenerThread.IsBackground = true; // Ensure thread stops when application quits
+
+        tcpListenerThread.Start();
+    }
+
+	// Update is called once per frame
+    void Update()
+    {
+    }
+
+	public void Handle(string message){
+	  print(message);
+	  registrant.Handle(message);
+	}
+
+    private void ListenForIncommingRequests()
+    {
+        try
+        {
+            // Create listener on all interfaces, port 7171. 			
+			tcpListener = new TcpListener(IPAddress.Any, 7171);
+            tcpListener.Start();
+            Debug.Log("Server is listening");
+
+            // Incomming message buffer
+            Byte[] bytes = new Byte[1024];
+            while (true)
+            {
+                using (connectedTcpClient = tcpListener.AcceptTcpClient())
+                {                    
+                    // Get a stream object for reading 					
+                    using (NetworkStream stream = connectedTcpClient.GetStream())
+                    {
+                        Debug.Log("A client is connected");
+						// Read incomming stream into byte arrary. 						
+						string incommingData = "";
+						while (true)
+						{
+							if (stream.DataAvailable)
+							{
+								int length = stream.Read(bytes, 0, bytes.Length);
+								if (length == 0)
+								{
+									break;
+								}
+								
+								var messageChunk = new Byte[length];
+								Array.Copy(bytes, 0, messageChunk, 0, length);
+								
+								string incommingDataChunk = Encoding.ASCII.GetString(messageChunk);
+								
+								incommingData += incommingDataChunk;
+								
+								Debug.Log("received: " + incommingData);
+								if (incommingData.Contains("\r"))
+								{
+									Handle(incommingData.Trim());
+									incommingData = "";
+								}
+							}
+							else if (connectedTcpClient.Client.Poll(0, SelectMode.SelectRead))
+							{
+								break;
+							}
+							Thread.Sleep(100);
+						}
+                    }
+                }
+            }
+        }
+        catch (SocketException socketException)
+        {
+            Debug.Log("SocketException " + socketException.ToString());
+        }
+    }
+
+	private void SendOutcommingMessage(string message)
+    {
+        if (connectedTcpClient == null)
+        {
+            return;
+        }
+
+        try
+        {
+            // Get a stream object for writing. 			
+            NetworkStream stream = connectedTcpClient.GetStream();
+            if (stream.CanWrite)
+            {
+                // Convert string message to byte array.                 				
+				byte[] bytes = Encoding.ASCII.GetBytes(message);
+                // Write byte array to socketConnection stream.               				
+                stream.Write(bytes, 0, bytes.Length);
+            }
+        }
+        catch (SocketException socketException)
+        {
+            Debug.Log("Socket exception: " + socketException);
+        }
+    }
+}
