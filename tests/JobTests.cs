@@ -28,9 +28,9 @@ public class JobTests
         Console.SetOut(TextWriter.Synchronized(output));
     }
 
-    static void Frames(float seconds, params KeyCode[] keys)
+    static void Frames(float seconds)
     {
-        for (float t = 0; t < seconds; t += 0.1f) Player.Frame(0.1f, keys);
+        for (float t = 0; t < seconds; t += 0.1f) Player.Frame(0.1f);
     }
 
     static void Until(Func<bool> done)
