@@ -38,11 +38,13 @@ public class RunOrStay : MonoBehaviour
 		p.StartInfo.Arguments = "-v sk \"" + (txt ?? "").Replace("\"", "").Replace("\\", "") + "\"";
 		p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 		p.Start();
+		p.Dispose();
 	}
 
  	public void Handle(string command){
 	print ("handling "+command);
         string parm;
+	lock (this)
 	if(Matching(command, "povedz (.*)", out parm)){
 	  print ("hovorim "+parm);
 	  Speak(parm);
@@ -67,6 +69,7 @@ public class RunOrStay : MonoBehaviour
 
 	void Update ()
     {
+	lock (this) {
 	if(emul==4){
 		GameObject gameObject = GameObject.Find("Cube");
 		Exploder exploder = gameObject.GetComponent<Exploder>();		
@@ -78,6 +81,7 @@ public class RunOrStay : MonoBehaviour
              emul=0;
              emultim = 0;
         }
+	}
 
 
         //Forward
@@ -115,12 +119,12 @@ public class RunOrStay : MonoBehaviour
          }
 
 	//Looking on side.
-        if (Input.GetKey(KeyCode.L)) {
+        if (Input.GetKeyDown(KeyCode.L)) {
             StartCoroutine("LookAround");
         }
 
 	//Say hello.
-        if (Input.GetKey(KeyCode.S)) {
+        if (Input.GetKeyDown(KeyCode.S)) {
            Speak("Ahoj");
         }
     }

@@ -25,6 +25,11 @@ public class TCPVoiceCommandServer : MonoBehaviour
     {
     }
 
+	void OnDestroy()
+	{
+		tcpListener?.Stop();
+	}
+
 	public void Handle(string message){
 	  print(message);
 	  registrant.Handle(message);
@@ -51,11 +56,20 @@ public class TCPVoiceCommandServer : MonoBehaviour
                         Debug.Log("A client is connected");
 						// Read incomming stream into byte arrary. 						
 						string incommingData = "";
+						Decoder decoder = Encoding.UTF8.GetDecoder();
 						while (true)
 						{
 							if (stream.DataAvailable)
 							{
-								int length = stream.Read(bytes, 0, bytes.Length);
+								int length = 0;
+								try
+								{
+									length = stream.Read(bytes, 0, bytes.Length);
+								}
+								catch (System.IO.IOException ioException)
+								{
+									Debug.Log("IOException " + ioException.ToString());
+								}
 								if (length == 0)
 								{
 									break;
@@ -64,15 +78,18 @@ public class TCPVoiceCommandServer : MonoBehaviour
 								var messageChunk = new Byte[length];
 								Array.Copy(bytes, 0, messageChunk, 0, length);
 								
-								string incommingDataChunk = Encoding.ASCII.GetString(messageChunk);
+								char[] chars = new char[decoder.GetCharCount(messageChunk, 0, length)];
+								decoder.GetChars(messageChunk, 0, length, chars, 0);
+								string incommingDataChunk = new string(chars);
 								
 								incommingData += incommingDataChunk;
 								
 								Debug.Log("received: " + incommingData);
-								if (incommingData.Contains("\r"))
+								while (incommingData.Contains("\r"))
 								{
-									Handle(incommingData.Trim());
-									incommingData = "";
+									int end = incommingData.IndexOf('\r');
+									Handle(incommingData.Substring(0, end).Trim());
+									incommingData = incommingData.Substring(end + 1);
 								}
 							}
 							else if (connectedTcpClient.Client.Poll(0, SelectMode.SelectRead))
@@ -105,7 +122,7 @@ public class TCPVoiceCommandServer : MonoBehaviour
             if (stream.CanWrite)
             {
                 // Convert string message to byte array.                 				
-				byte[] bytes = Encoding.ASCII.GetBytes(message);
+				byte[] bytes = Encoding.UTF8.GetBytes(message);
                 // Write byte array to socketConnection stream.               				
                 stream.Write(bytes, 0, bytes.Length);
             }

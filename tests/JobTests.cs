@@ -28,9 +28,9 @@ public class JobTests
         Console.SetOut(TextWriter.Synchronized(output));
     }
 
-    static void Frames(float seconds)
+    static void Frames(float seconds, params KeyCode[] keys)
     {
-        for (float t = 0; t < seconds; t += 0.1f) Player.Frame(0.1f);
+        for (float t = 0; t < seconds; t += 0.1f) Player.Frame(0.1f, keys);
     }
 
     static void Until(Func<bool> done)
@@ -39,7 +39,7 @@ public class JobTests
         Assert.True(done());
     }
 
-    static void Send(NetworkStream stream, string text) => stream.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);
+    static void Send(NetworkStream stream, string text) => stream.Write(Encoding.UTF8.GetBytes(text), 0, Encoding.UTF8.GetByteCount(text));
 
     static TcpClient Connect()
     {
@@ -56,15 +56,6 @@ public class JobTests
     }
 
     [Fact]
-    public void TcpCommandReachesRunOrStay()
-    {
-        using (TcpClient client = Connect()) Send(client.GetStream(), "dopredu\r");
-        Until(() => output.ToString().Contains("emul 1"));
-        Player.Frame(0.1f);
-        Assert.Equal(1f, anim.parameters["Forward"]);
-    }
-
-    [Fact]
     public void ServerHandlesOnCarriageReturnAndTakesTheNextClient()
     {
         using (TcpClient client = Connect())
@@ -75,15 +66,22 @@ public class JobTests
             Send(client.GetStream(), "ava\r");
             Until(() => output.ToString().Contains("handling doprava"));
         }
-        using (TcpClient client = Connect()) Send(client.GetStream(), "bum\r");
-        Until(() => output.ToString().Contains("handling bum"));
+        using (TcpClient client = Connect()) Send(client.GetStream(), "doľava\r");
+        Until(() => output.ToString().Contains("emul 3"));
     }
 
     [Fact]
     public void PovedzSpeaks() => Says(() => runOrStay.Handle("povedz dobry den"));
 
     [Fact]
-    public void SKeySaysAhoj() => Says(() => Player.Frame(0.1f, KeyCode.S));
+    public void SKeySaysAhojOncePerPress()
+    {
+        Says(() => Player.Frame(0.1f, KeyCode.S));
+        File.Delete(speech);
+        Player.Frame(0.1f, KeyCode.S);
+        Thread.Sleep(1000);
+        Assert.False(File.Exists(speech));
+    }
 
     [Fact]
     public void WalkCommandsMoveForOneSecond()
@@ -134,7 +132,9 @@ public class JobTests
     public void LLooksAround()
     {
         Player.Frame(0.1f, KeyCode.L);
-        foreach (float turn in new[] { 1f, -1f, 1f, -1f, 0f })
+        Assert.Equal(1f, anim.parameters["Turn"]);
+        Frames(3.05f, KeyCode.L);
+        foreach (float turn in new[] { -1f, 1f, -1f, 0f })
         {
             Assert.Equal(turn, anim.parameters["Turn"]);
             Frames(3.05f);

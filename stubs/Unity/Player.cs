@@ -20,6 +20,7 @@ public static class Player
     public static void Frame(float deltaTime, params KeyCode[] keys)
     {
         Time.deltaTime = deltaTime;
+        Input.last = Input.held;
         Input.held = new HashSet<KeyCode>(keys);
         ForEachScript(script => { script.Call("Update"); script.RunCoroutines(); });
     }
