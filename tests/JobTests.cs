@@ -39,7 +39,11 @@ public class JobTests
         Assert.True(done());
     }
 
-    static void Send(NetworkStream stream, string text) => stream.Write(Encoding.UTF8.GetBytes(text), 0, Encoding.UTF8.GetByteCount(text));
+    static void Send(NetworkStream stream, string text)
+    {
+        byte[] data = Encoding.UTF8.GetBytes(text);
+        stream.Write(data, 0, data.Length);
+    }
 
     static TcpClient Connect()
     {
