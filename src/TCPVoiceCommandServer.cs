@@ -75,11 +75,8 @@ public class TCPVoiceCommandServer : MonoBehaviour
 									break;
 								}
 								
-								var messageChunk = new Byte[length];
-								Array.Copy(bytes, 0, messageChunk, 0, length);
-								
-								char[] chars = new char[decoder.GetCharCount(messageChunk, 0, length)];
-								decoder.GetChars(messageChunk, 0, length, chars, 0);
+								char[] chars = new char[decoder.GetCharCount(bytes, 0, length)];
+								decoder.GetChars(bytes, 0, length, chars, 0);
 								string incommingDataChunk = new string(chars);
 								
 								incommingData += incommingDataChunk;
